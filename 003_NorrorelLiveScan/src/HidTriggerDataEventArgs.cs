@@ -19,3 +19,25 @@ namespace Norrorel.LiveScan
 		Released=2
 	}
 }
+
+namespace Norrorel.LiveScan
+{
+	/// <summary>
+	/// Provides a report of a custom HID trigger. The handler sets State to tell the library
+	/// whether the report means pressed or released.
+	/// </summary>
+	public class HidTriggerDataEventArgs : EventArgs
+	{
+		private byte[] report;
+
+		internal HidTriggerDataEventArgs(byte[] report)
+		{
+			this.report = report;
+		}
+
+		/// <summary>The report's bytes.</summary>
+		public byte[] Report { get { return report; } }
+		/// <summary>The state that the report stands for; Unknown unless a handler sets it.</summary>
+		public HidTriggerState State { get; set; }
+	}
+}
