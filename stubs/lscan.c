@@ -188,10 +188,7 @@ int LScan_HidTriggerConnected(int *connected)
     return OK;
 }
 
-static void press_trigger(void);
-
-/* Adds a present HID; the new trigger reports itself connected. A custom trigger gets its first
- * report ("pressed") through its data callback, which gives back the state. */
+/* Adds a present HID; the new trigger reports itself connected. */
 static int add_trigger(int product, int vendor, event_cb data_cb, void *data, intptr_t *handle)
 {
     if (!initialized)
@@ -208,13 +205,6 @@ static int add_trigger(int product, int vendor, event_cb data_cb, void *data, in
     hid_args args = { i + 1, product, vendor };
     if (hid_changed)
         hid_changed(&args, NULL);
-    if (data_cb) {
-        unsigned char bytes[2] = { 1, 0 };
-        hid_report report = { bytes, 2, 0 };
-        data_cb(&report, data);
-        if (report.state == 1)
-            press_trigger();
-    }
     return OK;
 }
 
@@ -373,6 +363,20 @@ static void *make_bitmap(uint32_t *pixels, int w, int h)
     return hbitmap;
 }
 
+/* While a device with HID triggers on acquires, each custom trigger's HID sends a report with
+ * every frame; the caller's callback gives back the state, and pressed captures. */
+static void poll_triggers(device *d)
+{
+    for (int i = 0; i < MAX_TRIGGERS && d->hid_enabled; ++i)
+        if (triggers[i].used && triggers[i].data_cb) {
+            unsigned char bytes[2] = { 1, 0 };
+            hid_report report = { bytes, 2, 0 };
+            triggers[i].data_cb(&report, triggers[i].data);
+            if (report.state == 1)
+                d->trigger = 1;
+        }
+}
+
 /* Acquire: a frame about every 100 ms; with a finger on the platen the capture ends after a few
  * frames, unless only a trigger may capture; a trigger captures at once; a cancel completes the acquire (the caller knows it). */
 static void *acquire_worker(void *arg)
@@ -385,6 +389,7 @@ static void *acquire_worker(void *arg)
         frame_args fa = { make_bitmap(pixels, w, h), w, h, 500 };
         d->frame(&fa, d->data);
         GdipDisposeImage(fa.bitmap);
+        poll_triggers(d);
         ++frames;
         usleep(100000);
     }
@@ -412,7 +417,7 @@ int LScan_DeviceAcquireAsync(intptr_t h, int print_type, int manual, end_cb end,
         return fail(INVALID_PARAMETER, "Invalid print type.");
     pthread_mutex_lock(&lock);
     int busy = d->acquiring;
-    d->acquiring = !busy;
+    d->acquiring = 1;
     pthread_mutex_unlock(&lock);
     if (busy)
         return fail(INVALID_OPERATION, "An acquire is already running.");
@@ -443,12 +448,4 @@ int LScan_DevicePerformTrigger(intptr_t h)
         return fail(INVALID_OPERATION, "No acquire is running.");
     d->trigger = 1;
     return OK;
-}
-
-/* A pressed HID trigger captures on every acquiring device that has HID triggers enabled. */
-static void press_trigger(void)
-{
-    for (int i = 0; i < device_count; ++i)
-        if (devices[i].acquiring && devices[i].hid_enabled)
-            devices[i].trigger = 1;
 }
