@@ -445,16 +445,16 @@ namespace CalveRio.EPIBuilder.EPICapi3digIDIWS
             CaptureType ct = ImageTypes.Info(efit).CaptureType;
             switch (ct)
             {
-                case CaptureType.Roll:
-                    ptResult = PrintType.PrintType_RollingPrint;
+                case CaptureType.FingerRoll:
+                    ptResult = PrintType.FbiRoll;
                     break;
 
-                case CaptureType.Plain:
-                    ptResult = PrintType.PrintType_PlainPrint;
+                case CaptureType.FingerFlat:
+                    ptResult = PrintType.Fbi1Slap;
                     break;
 
-                case CaptureType.Segment:
-                    ptResult = PrintType.PrintType_Segment;
+                case CaptureType.FourSlap:
+                    ptResult = PrintType.Fbi4Slap;
                     break;
 
                 default:

@@ -767,7 +767,7 @@ namespace CalveRio.EPIBuilder.Livescan
 			// FingerRightFourSlap
 			new ImageTypeInfo(
 				"RS",
-				CaptureType.FingerSlap,
+				CaptureType.FourSlap,
 				(EPIFinger)(-1),
 				"ImageTypeRS",
 				"HandRight4Slap",
@@ -781,7 +781,7 @@ namespace CalveRio.EPIBuilder.Livescan
 			// FingerLeftFourSlap
 			new ImageTypeInfo(
 				"LS",
-				CaptureType.FingerSlap,
+				CaptureType.FourSlap,
 				(EPIFinger)(-1),
 				"ImageTypeLS",
 				"HandLeft4Slap",
@@ -865,7 +865,7 @@ namespace CalveRio.EPIBuilder.Livescan
 			// TwoThumbSlap
 			new ImageTypeInfo(
 				"TTS",
-				CaptureType.TwoThumbSlap,
+				CaptureType.Thumbs,
 				(EPIFinger)(-1),
 				"ImageTypeTTS",
 				"Hand2Thumbs",
