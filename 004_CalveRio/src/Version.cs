@@ -1,5 +1,7 @@
 using System;
 
+[assembly: System.Reflection.AssemblyVersion(LivescanUtilsVersion.Version)]
+
 /// <summary>
 /// Const values are copied into every assembly that reads them, so changing one needs those
 /// assemblies rebuilt.

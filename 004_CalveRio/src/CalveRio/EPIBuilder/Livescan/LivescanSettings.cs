@@ -851,16 +851,16 @@ namespace CalveRio.EPIBuilder.Livescan
 			new ImageTypeInfo("LH", CaptureType.WritersPalm, (EPIFinger)(-1), "ImageTypeLH", "HandLeftWritersPalm", null),
 
 			// PalmRightLower
-			new ImageTypeInfo("RLP", CaptureType.LowerPalm, (EPIFinger)(-1), "ImageTypeRLP", "HandRightLowerPalm", null),
+			new ImageTypeInfo("RLP", CaptureType.LowerPalm, (EPIFinger)(-1), "ImageTypeRLP", "HandRightLPalm", null),
 
 			// PalmLeftLower
-			new ImageTypeInfo("LLP", CaptureType.LowerPalm, (EPIFinger)(-1), "ImageTypeLLP", "HandLeftLowerPalm", null),
+			new ImageTypeInfo("LLP", CaptureType.LowerPalm, (EPIFinger)(-1), "ImageTypeLLP", "HandLeftLPalm", null),
 
 			// PalmRightUpper
-			new ImageTypeInfo("RUP", CaptureType.UpperPalm, (EPIFinger)(-1), "ImageTypeRUP", "HandRightUpperPalm", null),
+			new ImageTypeInfo("RUP", CaptureType.UpperPalm, (EPIFinger)(-1), "ImageTypeRUP", "HandRightUPalm", null),
 
 			// PalmLeftUpper
-			new ImageTypeInfo("LUP", CaptureType.UpperPalm, (EPIFinger)(-1), "ImageTypeLUP", "HandLeftUpperPalm", null),
+			new ImageTypeInfo("LUP", CaptureType.UpperPalm, (EPIFinger)(-1), "ImageTypeLUP", "HandLeftUPalm", null),
 
 			// TwoThumbSlap
 			new ImageTypeInfo(
