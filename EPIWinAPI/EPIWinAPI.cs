@@ -5,21 +5,22 @@ using System.Runtime.InteropServices;
 namespace EPIWinAPI
 {
     /// <summary>
-    /// kernel32 global memory calls.
+    /// kernel32 global memory calls. The library is named without ".dll": Mono's own map sends
+    /// "kernel32.dll" to its runtime, which has none of these.
     /// </summary>
     internal static class DLLKernel32
     {
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32")]
         public static extern IntPtr GlobalAlloc(uint uFlags, UIntPtr dwBytes);
 
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32")]
         public static extern IntPtr GlobalLock(IntPtr hMem);
 
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32")]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool GlobalUnlock(IntPtr hMem);
 
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32")]
         public static extern IntPtr GlobalFree(IntPtr hMem);
     }
 
