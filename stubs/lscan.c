@@ -58,7 +58,7 @@ typedef struct { void *bitmap; void *raw; int schema, reset_ms, width, height, r
 typedef struct { int used, product, vendor; event_cb data_cb; void *data; } trigger;
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
-static int initialized, device_count;
+static int initialized, init_count, device_count;
 static device devices[MAX_DEVICES];
 static trigger triggers[MAX_TRIGGERS];
 static event_cb device_added, hid_changed;
@@ -106,10 +106,11 @@ static void load_devices(void)
     }
 }
 
+/* Initialize and Uninitialize are counted: the library stops at the last Uninitialize. */
 int LScan_Initialize(void)
 {
     pthread_mutex_lock(&lock);
-    if (!initialized) {
+    if (init_count++ == 0) {
         uintptr_t token;
         struct { uint32_t version; void *debug; int no_thread, no_codecs; } input = { 1, NULL, 0, 0 };
         GdiplusStartup(&token, &input, NULL);
@@ -146,6 +147,8 @@ int LScan_Uninitialize(void)
 {
     if (!initialized)
         return fail(INVALID_OPERATION, "The library is not initialized.");
+    if (--init_count > 0)
+        return OK;
     initialized = 0;
     device_added = hid_changed = NULL;
     memset(triggers, 0, sizeof triggers);

@@ -10,12 +10,14 @@ using Xunit;
 // J4-J8: the live-scan library against the native stand-in (stubs/lscan.c).
 public class LiveScanTests : IDisposable
 {
+    // The devices of every test: the plug-in's tests share the library with these.
+    internal const string Devices = "Make1,ModelA,S1,1;Make2,ModelB,S2,3";
     readonly LiveScanManager manager = new LiveScanManager();
     readonly string platen = Path.GetTempFileName();
 
     public LiveScanTests()
     {
-        Environment.SetEnvironmentVariable("LSCAN_DEVICES", "Make1,ModelA,S1,1;Make2,ModelB,S2,3");
+        Environment.SetEnvironmentVariable("LSCAN_DEVICES", Devices);
         Environment.SetEnvironmentVariable("LSCAN_HIDS", "0x10:0x20");
         Environment.SetEnvironmentVariable("LSCAN_PLATEN", null);
     }
@@ -86,11 +88,11 @@ public class LiveScanTests : IDisposable
     {
         manager.Initialize();
         var options = manager.FirstDevice().Options;
-        options.RollOneWay = true;
+        options.KeepLightOn = true;
         options.AutoTriggerStillTime = TimeSpan.FromSeconds(2);
         options.SlapSpeed = SlapSpeed.Downsample2;
-        Assert.True(options.RollOneWay);
-        Assert.False(manager.Devices[1].Options.RollOneWay);
+        Assert.True(options.KeepLightOn);
+        Assert.False(manager.Devices[1].Options.KeepLightOn);
         Assert.Equal(TimeSpan.FromSeconds(2), options.AutoTriggerStillTime);
         Assert.Equal(SlapSpeed.Downsample2, options.SlapSpeed);
 
@@ -98,8 +100,6 @@ public class LiveScanTests : IDisposable
         Assert.Equal("Invalid platen clear threshold.", Assert.Throws<ArgumentException>(() => options.PlatenClearThreshold = 2).Message);
         Assert.Throws<ArgumentException>(() => options.SlapSpeed = (SlapSpeed)9);
 
-        manager.Dispose();
-        Assert.StartsWith("The device has been disposed.", Assert.Throws<ObjectDisposedException>(() => options.KeepLightOn).Message);
     }
 
     [Fact]

@@ -1,3 +1,6 @@
+[assembly: System.Reflection.AssemblyVersion(PluginVersion.Version)]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 internal static class PluginVersion 
 {
     /// <summary>
