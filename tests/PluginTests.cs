@@ -14,9 +14,9 @@ using EPIUtils;
 using Microsoft.Win32;
 using Xunit;
 
-// J15-J19, J21, J22: the plug-in as its host uses it. The licence check refuses (its stand-in
-// always does): what lies behind it starts from the state that InitDevice leaves after the check.
-public class PluginTests : IDisposable
+// The plug-in as its host uses it. The licence check refuses (its stand-in always does): what
+// lies behind it starts from the state that InitDevice leaves after the check.
+public abstract class PluginTestBase : IDisposable
 {
     internal const string Device2 = "i3 digID (Make2 ModelB - 2)";
     readonly string platen = Path.GetTempFileName();
@@ -29,14 +29,14 @@ public class PluginTests : IDisposable
         public void CaptureEvent(EPIEvent e) { events.Add(e.Event + " " + e.Info); }
     }
 
-    public PluginTests()
+    protected PluginTestBase()
     {
         Environment.SetEnvironmentVariable("LSCAN_DEVICES", LiveScanTests.Devices);
         Environment.SetEnvironmentVariable("LSCAN_PLATEN", platen);
         LiveScanTests.WritePlaten(platen, 64, 48).Dispose();
     }
 
-    public virtual void Dispose()
+    public void Dispose()
     {
         File.Delete(platen);
         Registry.CurrentUser.DeleteSubKeyTree(LivescanSettingsTests.Profiles + Plugin.ShortName + ";" + Device2, false);
@@ -73,7 +73,11 @@ public class PluginTests : IDisposable
         }
         return plugin;
     }
+}
 
+// J15-J19, J21, J22.
+public class PluginTests : PluginTestBase
+{
     [Fact]
     public void RegistrationWritesAndRemovesTheCaptureDeviceKey()
     {
