@@ -114,11 +114,23 @@ public class PluginTests : PluginTestBase
     [Fact]
     public void LicenceRefusesInitDeviceAndConfigureUI()
     {
-        Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\CalveRio Systems\EPIBUILDER\6\Installed", "Location", Path.GetTempPath());
-        IEPICaptureDriver driver = new Plugin();
-        Assert.Throws<COMException>(() => driver.InitDevice(Device2, 1, new HostCallback(Events)));
-        Assert.Throws<COMException>(() => driver.ConfigureUI(Device2, 0, "Settings", 0, EPICapUserLevel.epiCapUserLevelAdmin));
-        Assert.Null(driver.DeviceInfo);
+        const string Installed = @"HKEY_LOCAL_MACHINE\SOFTWARE\CalveRio Systems\EPIBUILDER\6\Installed";
+        object location = Registry.GetValue(Installed, "Location", null);
+        Registry.SetValue(Installed, "Location", Path.GetTempPath());
+        try
+        {
+            IEPICaptureDriver driver = new Plugin();
+            Assert.Throws<COMException>(() => driver.InitDevice(Device2, 1, new HostCallback(Events)));
+            Assert.Throws<COMException>(() => driver.ConfigureUI(Device2, 0, "Settings", 0, EPICapUserLevel.epiCapUserLevelAdmin));
+            Assert.Null(driver.DeviceInfo);
+        }
+        finally
+        {
+            if (location == null)
+                Registry.LocalMachine.OpenSubKey(@"SOFTWARE\CalveRio Systems\EPIBUILDER\6\Installed", true).DeleteValue("Location");
+            else
+                Registry.SetValue(Installed, "Location", location);
+        }
     }
 
     [Fact]
