@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using EPIBUILDER;
+using EPIWinAPI;
 using Microsoft.Win32;
 
 // Does the host's part for a capture plug-in, and no more (EPI Builder's, and regasm's):
@@ -190,14 +191,11 @@ static class Program
         return true;
     }
 
-    [DllImport("kernel32")] static extern IntPtr GlobalLock(IntPtr hMem);
-    [DllImport("kernel32")] static extern IntPtr GlobalFree(IntPtr hMem);
-
     static byte[] ReadGlobal(int hMem, int size)
     {
         byte[] data = new byte[size];
-        Marshal.Copy(GlobalLock(new IntPtr(hMem)), data, 0, size);
-        GlobalFree(new IntPtr(hMem));
+        Marshal.Copy(DLLKernel32.GlobalLock(new IntPtr(hMem)), data, 0, size);
+        DLLKernel32.GlobalFree(new IntPtr(hMem));
         return data;
     }
 }
