@@ -2,7 +2,9 @@
  * scanner. It plays the devices and their driver for Norrorel.LiveScan's LiveScanExternals.
  *
  * Settings (environment variables):
- *   LSCAN_DEVICES  devices, "make,model,serial,type[,date];..."; default one device
+ *   LSCAN_DEVICES  devices, "make,model,serial,type[,date];..."; default one device. An entry
+ *                  that begins with '+' is plugged in about 200 ms after the library initializes:
+ *                  enumeration leaves it out until then, and the device-added callback gets it
  *   LSCAN_HIDS     HID triggers present, "productId:vendorId,..."; default none
  *   LSCAN_PLATEN   a PGM (P5) file: what lies on the platen; with none the platen is blank and
  *                  only a trigger captures
@@ -40,7 +42,7 @@ typedef struct {            /* NativeDeviceInformation */
 
 typedef struct {
     device_info info;
-    int open, acquiring, trigger, cancel;
+    int pending, open, acquiring, trigger, cancel;
     int auto_trigger, blank_recal, buttons, data_present, hid_enabled, keep_light, roll_one_way, splicer;
     int still_ms, bandwidth, slap_speed, print_type, manual;
     double clear_threshold;
@@ -72,7 +74,7 @@ static int fail(int code, const char *text)
 
 static device *find(intptr_t handle)
 {
-    return handle >= 1 && handle <= device_count ? &devices[handle - 1] : NULL;
+    return handle >= 1 && handle <= device_count && !devices[handle - 1].pending ? &devices[handle - 1] : NULL;
 }
 
 #define CHECK_DEVICE(d, h) \
@@ -90,6 +92,8 @@ static void load_devices(void)
          item = strtok_r(NULL, ";", &save)) {
         device *d = &devices[device_count];
         memset(d, 0, sizeof *d);
+        if ((d->pending = *item == '+'))
+            ++item;
         char *f[5] = { "", "", "", "0", "" };
         char *s2 = NULL, *p = strtok_r(item, ",", &s2);
         for (int i = 0; p && i < 5; ++i, p = strtok_r(NULL, ",", &s2))
@@ -106,6 +110,19 @@ static void load_devices(void)
     }
 }
 
+/* Plugs in the pending devices, each reported to the device-added callback. */
+static void *plug_worker(void *arg)
+{
+    usleep(200000);
+    for (int i = 0; i < device_count; ++i)
+        if (devices[i].pending) {
+            devices[i].pending = 0;
+            if (device_added)
+                device_added(&devices[i].info, NULL);
+        }
+    return NULL;
+}
+
 /* Initialize and Uninitialize are counted: the library stops at the last Uninitialize. */
 int LScan_Initialize(void)
 {
@@ -116,6 +133,9 @@ int LScan_Initialize(void)
         GdiplusStartup(&token, &input, NULL);
         load_devices();
         initialized = 1;
+        pthread_t t;
+        pthread_create(&t, NULL, plug_worker, NULL);
+        pthread_detach(t);
     }
     pthread_mutex_unlock(&lock);
     return OK;
@@ -161,7 +181,8 @@ int LScan_EnumerateDevices(enum_cb cb, void *data)
         return fail(NOT_INITIALIZED, "The library is not initialized.");
     int cancel = 0;
     for (int i = 0; i < device_count && !cancel; ++i)
-        cb(&devices[i].info, data, &cancel);
+        if (!devices[i].pending)
+            cb(&devices[i].info, data, &cancel);
     return OK;
 }
 

@@ -28,7 +28,10 @@ public class CaptureInstallerTests : IDisposable
 
     public void Dispose()
     {
-        Registry.SetValue(Key, "Path", savedPath ?? "");
+        if (savedPath == null)
+            Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment", true).DeleteValue("Path", false);
+        else
+            Registry.SetValue(Key, "Path", savedPath);
         File.Delete(log);
         Directory.Delete(dir, true);
     }

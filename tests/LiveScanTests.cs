@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Norrorel.LiveScan;
 using Xunit;
@@ -81,6 +82,31 @@ public class LiveScanTests : IDisposable
             Assert.True(second.Initialized);
             Assert.Equal(2, second.Devices.Count);
         }
+    }
+
+    [Fact]
+    public void DevicePluggedInLaterJoinsDevicesWithOneDevicesChange()
+    {
+        // The library starts anew only when no manager holds it: the plug-in's process-wide
+        // manager, left initialized by the plug-in's tests, is let go first.
+        var plugin = typeof(CalveRio.EPIBuilder.EPICapi3digIDIWS.Device);
+        ((LiveScanManager)plugin.GetField("s_liveScanManager", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.Dispose();
+        plugin.GetField("s_liveScanManager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        plugin.GetField("s_device", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        plugin.GetField("s_iDeviceConnected", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
+
+        Environment.SetEnvironmentVariable("LSCAN_DEVICES", "Make1,ModelA,S1,1;+Make3,ModelC,S3,2");
+        int changes = 0;
+        var changed = new ManualResetEvent(false);
+        manager.DevicesChange += (s, e) => { changes++; changed.Set(); };
+        manager.Initialize();
+        Assert.Single(manager.Devices);
+        Assert.True(changed.WaitOne(5000));
+        Thread.Sleep(300);
+        Assert.Equal(1, changes);
+        Assert.Equal(new[] { "S1", "S3" }, manager.Devices.Select(d => d.Identification.SerialNumber));
+        var added = manager.Devices[1].Identification;
+        Assert.Equal(("Make3", "ModelC", LiveScanType.IdFlats), (added.Make, added.Model, added.LiveScanType));
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -98,14 +99,18 @@ public class PluginDialogTests : PluginTestBase
     public void RejectedImageIsKeptAfterThePrompt()
     {
         var messages = new List<string>();
+        Color shown = Color.Empty;
         var items = CaptureUI("RIS", (form, n) =>
         {
             if (!Modal.Find<Button>(form, "btnAccept").Enabled)
                 return false;
+            // The quality picture is drawn over the print: the print shows through it.
+            shown = ((Bitmap)Modal.Find<PictureBox>(form, "picImage").Image).GetPixel(32, 24);
             Modal.AnswerMessageBox("Yes", messages.Add);
             return Click(form, "btnAccept");
         }, (config, key) => { config.SetIntValue(key, "DoSequenceChecking", 1); config.SetIntValue(key, "ImageQuality0", 100); });
         Assert.Single(messages);
+        Assert.Equal(Color.FromArgb(40, 40, 40), shown);
         Assert.NotNull(items[0]);
         Assert.Equal(EPIImageStatus.EPI_IMG_FEEDBACK_REJECT, Info(items, 0).ImageStatus);
     }

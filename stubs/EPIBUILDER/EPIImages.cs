@@ -221,7 +221,8 @@ namespace EPIBUILDER
     /// <summary>
     /// Stand-in for the fingerprint engine. A quality (0-100) is the contrast of the pixels: their
     /// standard deviation of brightness, scaled. A slap's image is cut into one vertical strip per
-    /// finger, each scored on its own. Pattern, minutiae and crop values are plain.
+    /// finger, each scored on its own. The quality picture is the image added for that type, framed.
+    /// Pattern, minutiae and crop values are plain.
     /// </summary>
     public class EPIFingerprintClass : EPIFingerprint
     {
@@ -232,6 +233,7 @@ namespace EPIBUILDER
         };
         private readonly Dictionary<int, int> qualities = new Dictionary<int, int>();
         private readonly Dictionary<int, Rectangle> crops = new Dictionary<int, Rectangle>();
+        private readonly Dictionary<int, Bitmap> images = new Dictionary<int, Bitmap>();
         private readonly Dictionary<int, int> missing = new Dictionary<int, int>();
         private int[] lastFingerQualities = new int[0];
 
@@ -248,6 +250,7 @@ namespace EPIBUILDER
         {
             qualities.Clear();
             crops.Clear();
+            images.Clear();
             missing.Clear();
         }
 
@@ -282,6 +285,7 @@ namespace EPIBUILDER
             LastDuplicateCheck = 0;
             qualities[imageType] = LastQuality;
             crops[imageType] = new Rectangle(Point.Empty, bitmap.Size);
+            images[imageType] = new Bitmap(bitmap);
 
             int[] subs;
             if (subImageTypes.TryGetValue(imageType, out subs))
@@ -317,17 +321,23 @@ namespace EPIBUILDER
             q4 = count > 3 ? q[3] : 0;
         }
 
-        /// <summary>An overlay of the asked size: a green frame for a good last image, red otherwise.</summary>
+        /// <summary>
+        /// The image added for the type at the asked size (white where none was added), opaque, in
+        /// a green frame for a good last image, red otherwise.
+        /// </summary>
         public object GetQualityImage(int imageType, int width, int height)
         {
-            Bitmap overlay = new Bitmap(width, height, PixelFormat.Format32bppArgb);
-            using (Graphics g = Graphics.FromImage(overlay))
+            Bitmap picture = new Bitmap(width, height, PixelFormat.Format32bppArgb);
+            Bitmap image;
+            using (Graphics g = Graphics.FromImage(picture))
             using (Pen pen = new Pen(LastQuality >= QualityMin ? Color.Green : Color.Red, 4))
             {
-                g.Clear(Color.Transparent);
+                g.Clear(Color.White);
+                if (images.TryGetValue(imageType, out image))
+                    g.DrawImage(image, 0, 0, width, height);
                 g.DrawRectangle(pen, 2, 2, width - 4, height - 4);
             }
-            return new GAImageClass { Bitmap = overlay };
+            return new GAImageClass { Bitmap = picture };
         }
 
         public int get_imageQuality(int imageType)

@@ -372,7 +372,7 @@ namespace CalveRio.EPIBuilder.EPICapi3digIDIWS
                 // updates it.
                 CaptureStartTime = DateTime.Now;
 
-                // Throws CaptureTypeException for image types that are not roll, plain or segment.
+                // Throws CaptureTypeException for image types that are not FingerRoll, FingerFlat or FourSlap.
                 PrintType ptCaptureType = GetSDKCaptureType(imageType);
 
                 s_device.AcquireAsync(ptCaptureType, false);
