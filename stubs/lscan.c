@@ -4,7 +4,7 @@
  * Settings (environment variables):
  *   LSCAN_DEVICES  devices, "make,model,serial,type[,date];..."; default one device. An entry
  *                  that begins with '+' is plugged in about 200 ms after the library initializes:
- *                  enumeration leaves it out until then, and the device-added callback gets it
+ *                  enumeration leaves it out until then, and the device-added callback gets it.
  *   LSCAN_HIDS     HID triggers present, "productId:vendorId,..."; default none
  *   LSCAN_PLATEN   a PGM (P5) file: what lies on the platen; with none the platen is blank and
  *                  only a trigger captures
