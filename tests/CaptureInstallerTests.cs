@@ -9,7 +9,8 @@ using FENVOZO.EB.PlugIn.Capture;
 // J1-J3: the installer custom action, run as an installer runs it, against the RegSVR32.EXE stand-in.
 public class CaptureInstallerTests : IDisposable
 {
-    const string Key = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Session Manager\Environment";
+    const string KeyPath = @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment";
+    const string Key = @"HKEY_LOCAL_MACHINE\" + KeyPath;
     readonly object savedPath = Registry.GetValue(Key, "Path", null);
     readonly string log = Path.GetTempFileName();
     readonly string dir = Path.Combine(Path.GetTempPath(), "capture-test-" + Guid.NewGuid().ToString("N")) + "/";
@@ -29,7 +30,7 @@ public class CaptureInstallerTests : IDisposable
     public void Dispose()
     {
         if (savedPath == null)
-            Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment", true).DeleteValue("Path", false);
+            Registry.LocalMachine.OpenSubKey(KeyPath, true).DeleteValue("Path", false);
         else
             Registry.SetValue(Key, "Path", savedPath);
         File.Delete(log);

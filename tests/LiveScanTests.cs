@@ -89,11 +89,11 @@ public class LiveScanTests : IDisposable
     {
         // The library starts anew only when no manager holds it: the plug-in's process-wide
         // manager, left initialized by the plug-in's tests, is let go first.
-        var plugin = typeof(CalveRio.EPIBuilder.EPICapi3digIDIWS.Device);
-        ((LiveScanManager)plugin.GetField("s_liveScanManager", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.Dispose();
-        plugin.GetField("s_liveScanManager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        plugin.GetField("s_device", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        plugin.GetField("s_iDeviceConnected", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, -1);
+        FieldInfo Shared(string name) => typeof(CalveRio.EPIBuilder.EPICapi3digIDIWS.Device).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
+        ((LiveScanManager)Shared("s_liveScanManager").GetValue(null))?.Dispose();
+        Shared("s_liveScanManager").SetValue(null, null);
+        Shared("s_device").SetValue(null, null);
+        Shared("s_iDeviceConnected").SetValue(null, -1);
 
         Environment.SetEnvironmentVariable("LSCAN_DEVICES", "Make1,ModelA,S1,1;+Make3,ModelC,S3,2");
         int changes = 0;

@@ -104,7 +104,7 @@ public class PluginDialogTests : PluginTestBase
         {
             if (!Modal.Find<Button>(form, "btnAccept").Enabled)
                 return false;
-            // The quality picture is drawn over the print: the print shows through it.
+            // The quality picture drawn over the print is the print in its frame: its pixels show.
             shown = ((Bitmap)Modal.Find<PictureBox>(form, "picImage").Image).GetPixel(32, 24);
             Modal.AnswerMessageBox("Yes", messages.Add);
             return Click(form, "btnAccept");
