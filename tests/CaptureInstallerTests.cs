@@ -69,6 +69,18 @@ public class CaptureInstallerTests : IDisposable
     }
 
     [Fact]
+    public void PathKeepsItsVariableReferencesThroughInstallAndUninstall()
+    {
+        Registry.SetValue(Key, "Path", "%HOME%/bin;/bin", RegistryValueKind.ExpandString);
+        Action().Uninstall(Install());
+        using (var key = Registry.LocalMachine.OpenSubKey(KeyPath))
+        {
+            Assert.Equal("%HOME%/bin;/bin", key.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+            Assert.Equal(RegistryValueKind.ExpandString, key.GetValueKind("Path"));
+        }
+    }
+
+    [Fact]
     public void FolderAlreadyOnPathStaysThroughInstallAndUninstall()
     {
         Registry.SetValue(Key, "Path", "/bin;" + dir.ToUpper() + "LSCAN");

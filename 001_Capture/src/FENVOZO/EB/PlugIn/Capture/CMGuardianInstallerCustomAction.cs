@@ -27,7 +27,8 @@ namespace FENVOZO.EB.PlugIn.Capture
         #endregion
 
         #region Registry key locations
-        const string c_stRegForSystemPath = @"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Session Manager\Environment";
+        const string c_stSubKeyForSystemPath = @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment";
+        const string c_stRegForSystemPath = @"HKEY_LOCAL_MACHINE\" + c_stSubKeyForSystemPath;
 
         const string c_stKeyForSystemPath = "Path";
         /// <summary>
@@ -172,7 +173,7 @@ namespace FENVOZO.EB.PlugIn.Capture
             if (!(bool)savedState[c_stPathExisted])
             {
                 // Retrieve the system path to add it!!
-                string sstCurPath = (string)Registry.GetValue(c_stRegForSystemPath, c_stKeyForSystemPath, "");
+                string sstCurPath = GetPath();
 
                 string stNewSystemPath = string.Empty;
 
@@ -227,14 +228,25 @@ namespace FENVOZO.EB.PlugIn.Capture
         #region Helper methods
 
         /// <summary>
+        /// Gets the system wide Path as stored, its variable references (such as %SystemRoot%) unexpanded
+        /// </summary>
+        private static string GetPath()
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(c_stSubKeyForSystemPath))
+            {
+                return (string)key.GetValue(c_stKeyForSystemPath, "", RegistryValueOptions.DoNotExpandEnvironmentNames);
+            }
+        }
+
+        /// <summary>
         /// Sets the system wide Path environment string
         /// uses the HLKM/SYSTEM/CurrentControlSet/Control/Session Manager/Environment/Path registry key
         /// </summary>
         /// <param name="newPath"></param>
         private static void SetPath(string newPath)
         {
-            // Set the path key
-            Registry.SetValue(c_stRegForSystemPath, c_stKeyForSystemPath, newPath);
+            // Set the path key, keeping it expandable as Windows stores it
+            Registry.SetValue(c_stRegForSystemPath, c_stKeyForSystemPath, newPath, RegistryValueKind.ExpandString);
 
             // Notifies other programs of the change
             IntPtr HWND_BROADCAST = new IntPtr(0xffff);
@@ -302,7 +314,9 @@ namespace FENVOZO.EB.PlugIn.Capture
             }
 
             // Check the exit code
-            if (RegProcess.ExitCode != 0)
+            int exitCode = RegProcess.ExitCode;
+            RegProcess.Dispose();
+            if (exitCode != 0)
             {
                 // Throwing InstallException makes the installer treat this phase as failed.
                 throw new InstallException("The installer failed to register the plug-in, please contact your application vendor");
@@ -315,7 +329,7 @@ namespace FENVOZO.EB.PlugIn.Capture
             // so we don't destroy someone else's work
             if (!(bool)savedState[c_stPathExisted])
             {
-                string stCurPath = (string)Registry.GetValue(c_stRegForSystemPath, c_stKeyForSystemPath, "");
+                string stCurPath = GetPath();
 
                 SetPath(RemovePath(stCurPath, BuildLScanPath(savedState)));
             }
