@@ -70,6 +70,9 @@ public class LiveScanTests : IDisposable
         Assert.Equal(LiveScanType.Mini, manager.Devices[1].Identification.LiveScanType);
         Assert.Same(manager.Devices[1], manager.Device(manager.Devices[1].Identification));
         manager.Dispose();
+        manager.Initialize();
+        Assert.Equal(2, manager.Devices.Count);
+        manager.Dispose();
 
         using (var second = new LiveScanManager())
         {

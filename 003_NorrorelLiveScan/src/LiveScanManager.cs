@@ -83,11 +83,12 @@ namespace Norrorel.LiveScan
                 lock (liveScanDevices)
                 {
                     // Devices are disposed whether or not the library was initialized. The list
-                    // itself is not cleared, so Devices still returns these instances afterwards.
+                    // is cleared, so a later Initialize lists the devices anew.
                     foreach (LiveScanDevice liveScanDevice in liveScanDevices)
                     {
                         liveScanDevice.Dispose();
                     }
+                    liveScanDevices.Clear();
                 }
 
                 // If already initialized, uninitialize.
@@ -178,22 +179,22 @@ namespace Norrorel.LiveScan
             // Handle critical errors that prevent intialize from completing like Sse2NotSupported, LibraryNotFound and OutOfMemory.
             if (resultCode == ResultCode.LibraryNotFound)
             {
-                initialized = false;
+                lock (initializedLock) { initialized = false; }
                 exception = new LibraryNotFoundException(LiveScanExternals.GetLastErrorText(false));
             }
             else if (resultCode == ResultCode.Sse2NotSupported)
             {
-                initialized = false;
+                lock (initializedLock) { initialized = false; }
                 exception = new Sse2NotSupportedException(LiveScanExternals.GetLastErrorText(false));
             }
             else if (resultCode == ResultCode.OutOfMemory)
             {
-                initialized = false;
+                lock (initializedLock) { initialized = false; }
                 exception = new OutOfMemoryException(Resources.StrInsufficientMemory);
             }
             else if (resultCode == ResultCode.LibraryError)
             {
-                initialized = false;
+                lock (initializedLock) { initialized = false; }
                 exception = new LibraryErrorException(Resources.StrLibraryError);
             }
             // Otherwise, enumerate devices and finish initializeation.
@@ -213,12 +214,12 @@ namespace Norrorel.LiveScan
                 }
                 catch (OutOfMemoryException e)
                 {
-                    initialized = false;
+                    lock (initializedLock) { initialized = false; }
                     exception = e;
                 }
                 catch (LibraryErrorException e)
                 {
-                    initialized = false;
+                    lock (initializedLock) { initialized = false; }
                     exception = e;
                 }
             }
@@ -485,16 +486,16 @@ namespace Norrorel.LiveScan
                 {                    
                     // The flag is set before the background start so a second InitializeAsync or
                     // Initialize call does not start the library again. Initialized reads true
-                    // from here on, before completion is reported, and the completion handler
-                    // resets it on failure.
+                    // from here on, before completion is reported; a failed start and the
+                    // completion handler on failure reset it.
                     initialized = true;
 
                     try
                     {
                         LiveScanExternals.Initialize(initializeEndCallback, IntPtr.Zero);
                     }
-                    catch (OutOfMemoryException) { throw; }
-                    catch (LibraryErrorException) { throw; }
+                    catch (OutOfMemoryException) { initialized = false; throw; }
+                    catch (LibraryErrorException) { initialized = false; throw; }
                 }
             }
         }

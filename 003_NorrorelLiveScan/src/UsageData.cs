@@ -52,7 +52,7 @@ namespace Norrorel.LiveScan
             {
                 // The device is cleared first, and the cache is emptied only if that call
                 // succeeds, so a failure leaves the cache as it was.
-                LiveScanExternals.DeviceClearUsageData(handle, UsageCategory.Operations);
+                LiveScanExternals.DeviceClearUsageData(handle, UsageCategory.All);
             }
             catch (DeviceNotOpenException)
             {
@@ -77,7 +77,7 @@ namespace Norrorel.LiveScan
                 throw;
             }
             // Emptying the cache makes every entry read as zero, which matches the reset of
-            // Operations usage on the device.
+            // all usage on the device.
             lock (usage)
             {
                 usage.Clear();
