@@ -168,5 +168,9 @@ public class FingerprintImagesTests : IDisposable
         Assert.Equal(2, info.FingerInfo.get_FingerStatus(EPIFinger.RightRing));
         Assert.Equal(0, info.FingerInfo.get_FingerStatus(EPIFinger.RightThumb));
         Assert.Equal(0, images.NumFingersForImage(EPIFingerImageType.FingerRightFourSlap));
+
+        Modal.Answer<SkipImageForm>(form => Modal.Find<Button>(form, "btnOK").PerformClick());
+        Assert.True(images.PromptSkipImage(EPIFingerImageType.PalmRightHalf, 1));
+        Assert.Equal(EPIImageStatus.EPI_IMG_EMPTY, ((EPIFingerImageInfo)images.GetImageOrData(3)).ImageStatus);
     }
 }

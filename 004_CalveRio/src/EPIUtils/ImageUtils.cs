@@ -34,7 +34,7 @@ namespace EPIUtils
                 // plus a format tag, not a Bitmap.
                 image.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
                 int len = (int)ms.Length;
-                byte[] buf = ms.GetBuffer();
+                byte[] buf = ms.ToArray();
                 gaimage = ImageUtils.LoadGAImageFromMemory(buf, EPIBUILDER.ImageFormat.BMP);
             }
             finally

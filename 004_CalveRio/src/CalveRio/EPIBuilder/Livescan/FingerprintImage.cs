@@ -23,8 +23,8 @@ namespace CalveRio.EPIBuilder.Livescan
             ImageTypeInfo typeInfo = ImageTypes.Info(type);
             // Adds one sub-image entry per finger of this type, in the order ImageTypes lists
             // them. AcceptImageNoPrompt later reads these entries back by position, so both rely
-            // on the same order.
-            foreach (EPIFinger fingName in typeInfo.Fingers)
+            // on the same order. Palms other than full palms have no fingers, so no entries.
+            foreach (EPIFinger fingName in typeInfo.Fingers ?? new EPIFinger[0])
             {
                 info.AddSubImageInfo(fingName);
             }

@@ -257,6 +257,7 @@ namespace CalveRio.EPIBuilder.Livescan
 
             MissingFingersForm f = new MissingFingersForm(m_settings);
             DialogResult r = f.ShowDialog();
+            f.Dispose();
             if (r != DialogResult.OK)
             {
                 return false;
@@ -617,8 +618,8 @@ namespace CalveRio.EPIBuilder.Livescan
             // Mark all fingers in image as refused/missing.
             ImageTypeInfo imageInfo = ImageTypes.Info(imageType);
             // The skip reason is stored as each finger's status, so it is also passed to the
-            // quality engine.
-            foreach (EPIFinger finger in imageInfo.Fingers)
+            // quality engine. Palms other than full palms have no fingers.
+            foreach (EPIFinger finger in imageInfo.Fingers ?? new EPIFinger[0])
             {
                 SetFingerMissingStatus(finger, reason);
             }

@@ -326,7 +326,7 @@ namespace CalveRio.EPIBuilder.Livescan
 				{
 					formSettings.Text = stCaption;
 				}
-				DialogResult dr = formSettings.ShowDialog();
+				DialogResult dr = formSettings.ShowDialog(hwndParent);
 				if (dr == DialogResult.OK)
 				{
 					// Save values, if necessary
