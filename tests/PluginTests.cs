@@ -19,7 +19,7 @@ using Xunit;
 public abstract class PluginTestBase : IDisposable
 {
     internal const string Device2 = "i3 digID (Make2 ModelB - 2)";
-    readonly string platen = Path.GetTempFileName();
+    protected readonly string platen = Path.GetTempFileName();
     internal readonly List<string> Events = new List<string>();
 
     internal class HostCallback : IEPICaptureCallback2
@@ -153,7 +153,9 @@ public class PluginTests : PluginTestBase
         Assert.Equal("Unable to find device '{0}'", error.Message);
 
         device.InitDevice(Device2, settings);
+        device.InitDevice(Device2, settings); // again while the first open is pending: no second set of handlers
         Assert.True(initialized.WaitOne(5000));
+        Thread.Sleep(300);
         Assert.Equal("Make2 ModelB", device.DeviceInfo.DeviceInfo.Info);
         Assert.Equal("S2", device.DeviceInfo.DeviceInfo.Version);
         Assert.Equal("CAM-1.0,DS-1.0", device.DeviceInfo.DeviceInfo.SoftwareVersion);
@@ -218,9 +220,13 @@ public class PluginTests : PluginTestBase
             window.Show();
             IEPICaptureDriver driver = BehindLicence(Device2, window.Handle.ToInt32(), new HostCallback(Events),
                 (config, key) => config.SetIntValue(key, "CaptureTimeout", 1));
-            driver.DriverExtraData = "RIS";
+            driver.DriverExtraData = "RIS,RMS";
             var error = Assert.Throws<Exception>(() => driver.Capture(0));
             Assert.Equal("An error occurred during image capture\n\nImpression request timed out, please try again!", error.Message);
+
+            // The next capture, with a finger on the platen, is not failed by the timed-out one's cancel.
+            Environment.SetEnvironmentVariable("LSCAN_PLATEN", platen);
+            driver.Capture(0);
             driver.CloseDevice(0);
         }
     }

@@ -68,7 +68,7 @@ namespace CalveRio.EPIBuilder.EPICapi3digIDIWS
 
         /// <summary>
         /// Created and initialized lazily on first use; if Initialize throws, the failure is logged
-        /// and rethrown, and the field keeps the new manager.
+        /// and rethrown, and the field is cleared so the next use tries again.
         /// </summary>
         private LiveScanManager LiveScanManager
         {
@@ -85,6 +85,7 @@ namespace CalveRio.EPIBuilder.EPICapi3digIDIWS
                     {
                         LogWrite("i3 digID: Failed to initialize LiveScanManager");
                         LogWrite(ex);
+                        s_liveScanManager = null;
                         throw;
                     }
                 }
@@ -319,15 +320,19 @@ namespace CalveRio.EPIBuilder.EPICapi3digIDIWS
         // Disconnects from the current live scan device
         private void DisconnectDevice()
         {
-            //always stop the device before disconnecting
-            if (m_fDeviceConnected)
+            //always stop the device before disconnecting; a device whose open is pending or
+            //failed is not open, but its handlers are detached all the same
+            if (s_device != null)
             {
                 LogWrite("i3 digID: DisconnectDevice");
                 try
                 {
                     StopCapture();
 
-                    s_device.Close();
+                    if (m_fDeviceConnected)
+                    {
+                        s_device.Close();
+                    }
 
                     // Removing a new delegate works because delegates for the same method and
                     // target compare equal.

@@ -143,6 +143,9 @@ namespace CalveRio.EPIBuilder.EPICapi3digIDIWS
 		{
 			Log.Write("i3 digID: StartNextCapture");
 			CapturedImage = null;
+			// An error left from before this capture (such as the cancel that ends a timed-out
+			// capture) is not this capture's.
+			CaptureError = null;
 			if (!Images.GetNextImageType(out CurrentImageType))
 			{
 				CurrentImageType = EPIFingerImageType.epifiMISSING;
@@ -615,8 +618,15 @@ namespace CalveRio.EPIBuilder.EPICapi3digIDIWS
 				// Set before InitDevice so that an Initialized or Error event raised during the
 				// call is not overwritten.
 				InitializationRunning = true;
+				CaptureError = null;
 				Device.InitDevice(DeviceName, Settings);
 				WaitForInitialization();
+
+				// An error raised while initializing fails the call, and live mode is not entered.
+				if (CaptureError != null)
+				{
+					throw CaptureError;
+				}
 
 				// Live mode is entered only after initialization has finished.
 				CaptureHwnd = new IntPtr(hWnd);
