@@ -179,22 +179,18 @@ namespace Norrorel.LiveScan
             // Handle critical errors that prevent intialize from completing like Sse2NotSupported, LibraryNotFound and OutOfMemory.
             if (resultCode == ResultCode.LibraryNotFound)
             {
-                lock (initializedLock) { initialized = false; }
                 exception = new LibraryNotFoundException(LiveScanExternals.GetLastErrorText(false));
             }
             else if (resultCode == ResultCode.Sse2NotSupported)
             {
-                lock (initializedLock) { initialized = false; }
                 exception = new Sse2NotSupportedException(LiveScanExternals.GetLastErrorText(false));
             }
             else if (resultCode == ResultCode.OutOfMemory)
             {
-                lock (initializedLock) { initialized = false; }
                 exception = new OutOfMemoryException(Resources.StrInsufficientMemory);
             }
             else if (resultCode == ResultCode.LibraryError)
             {
-                lock (initializedLock) { initialized = false; }
                 exception = new LibraryErrorException(Resources.StrLibraryError);
             }
             // Otherwise, enumerate devices and finish initializeation.
@@ -214,14 +210,19 @@ namespace Norrorel.LiveScan
                 }
                 catch (OutOfMemoryException e)
                 {
-                    lock (initializedLock) { initialized = false; }
                     exception = e;
                 }
                 catch (LibraryErrorException e)
                 {
-                    lock (initializedLock) { initialized = false; }
                     exception = e;
                 }
+            }
+
+            // Every failure above leaves an exception; the flag is reset under the lock that
+            // Initialize, Dispose and Initialized hold.
+            if (exception != null)
+            {
+                lock (initializedLock) { initialized = false; }
             }
             
             OnAsyncInitializeComplete(new AsyncInitializeCompleteEventArgs(exception));
