@@ -6,10 +6,7 @@ namespace Norrorel.LiveScan
 	/// Called from native code when the HID trigger connects or disconnects.
 	/// </summary>
 	internal delegate void HidTriggerConnectedChangeEventCallback(IntPtr args, IntPtr data);
-}
 
-namespace Norrorel.LiveScan
-{
 	/// <summary>Provides the HID trigger whose connection status changed.</summary>
 	public class HidTriggerConnectedChangeEventArgs : EventArgs
 	{

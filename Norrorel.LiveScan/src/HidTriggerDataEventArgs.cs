@@ -18,10 +18,7 @@ namespace Norrorel.LiveScan
 		/// <summary>The HID Trigger is released.</summary>
 		Released=2
 	}
-}
 
-namespace Norrorel.LiveScan
-{
 	/// <summary>
 	/// Provides a report of a custom HID trigger. The handler sets State to tell the library
 	/// whether the report means pressed or released.
