@@ -51,12 +51,11 @@ namespace EPIUtils
         /// <returns></returns>
         public static Image ConvertGAImageToImage(IGAImage gaimage)
         {
-            // temp2 holds the global handle and temp3 the locked pointer. The finally block
-            // unlocks while temp3 is non-zero and frees while temp2 is non-zero.
+            // The finally block unlocks while pLocked is non-zero and frees while hMem is non-zero.
             MemoryStream ms = null;
-            byte[] temp1 = null;
-            IntPtr temp2 = new IntPtr(0);
-            IntPtr temp3 = new IntPtr(0);
+            byte[] data = null;
+            IntPtr hMem = new IntPtr(0);
+            IntPtr pLocked = new IntPtr(0);
             Image image = null;
             try
             {
@@ -72,26 +71,26 @@ namespace EPIUtils
                 // A zero handle means nothing was written, so the method returns null.
                 if (pMem != 0)
                 {
-                    temp2 = new IntPtr(pMem); // Globally locked pointer to image in unmanaged heap.
-                    temp1 = new byte[size]; // Byte array to move the image in to, in managed heap.
-                    temp3 = DLLKernel32.GlobalLock(temp2); // Unmanaged pointer to locked unmanaged pointer.
-                    Marshal.Copy(temp3, temp1, 0, size); // Copy unmanaged memory to managed array.
-                    DLLKernel32.GlobalUnlock(temp2); // Unlock the image's block of memory.
-                    // The block is already unlocked, so clearing temp3 keeps the finally block
+                    hMem = new IntPtr(pMem); // Global handle of the image's block of memory.
+                    data = new byte[size]; // Byte array to move the image in to, in managed heap.
+                    pLocked = DLLKernel32.GlobalLock(hMem); // Unmanaged pointer to locked unmanaged pointer.
+                    Marshal.Copy(pLocked, data, 0, size); // Copy unmanaged memory to managed array.
+                    DLLKernel32.GlobalUnlock(hMem); // Unlock the image's block of memory.
+                    // The block is already unlocked, so clearing pLocked keeps the finally block
                     // from unlocking it a second time.
-                    temp3 = new IntPtr(0);
+                    pLocked = new IntPtr(0);
                     // The stream is left open. GDI+ needs the source stream for as long as the
                     // Image lives.
-                    ms = new MemoryStream(temp1);
+                    ms = new MemoryStream(data);
                     image = Image.FromStream(ms);
                 }
             }
             finally
             {
-                if (temp3 != IntPtr.Zero) { DLLKernel32.GlobalUnlock(temp2); }
+                if (pLocked != IntPtr.Zero) { DLLKernel32.GlobalUnlock(hMem); }
                 // The handle from WriteToMem is always freed here, on both the success path and
                 // the exception path.
-                if (temp2 != IntPtr.Zero) { DLLKernel32.GlobalFree(temp2); }
+                if (hMem != IntPtr.Zero) { DLLKernel32.GlobalFree(hMem); }
             }
             return image;
         }
@@ -106,35 +105,34 @@ namespace EPIUtils
             byte[] rgbImage,
             EPIBUILDER.ImageFormat format)
         {
-            // temp1 is the global handle and temp2 the locked pointer. Each is set back to zero
-            // once it no longer needs releasing.
-            IntPtr temp1 = new IntPtr(0);
-            IntPtr temp2 = new IntPtr(0);
+            // hMem and pLocked are each set back to zero once they no longer need releasing.
+            IntPtr hMem = new IntPtr(0);
+            IntPtr pLocked = new IntPtr(0);
             GAImage gaimage = null;
             try
             {
                 int size = rgbImage.Length;
                 // Flag 0x0000 asks for fixed memory. The bytes are copied in while the block is
                 // locked and unlocked straight afterwards.
-                temp1 = DLLKernel32.GlobalAlloc(0x0000, new UIntPtr((uint)size));
-                temp2 = DLLKernel32.GlobalLock(temp1);
-                Marshal.Copy(rgbImage, 0, temp2, size);
-                DLLKernel32.GlobalUnlock(temp1);
+                hMem = DLLKernel32.GlobalAlloc(0x0000, new UIntPtr((uint)size));
+                pLocked = DLLKernel32.GlobalLock(hMem);
+                Marshal.Copy(rgbImage, 0, pLocked, size);
+                DLLKernel32.GlobalUnlock(hMem);
 
                 // This is like an EPI object, using the underlying image technology.
-                temp2 = new IntPtr(0);
+                pLocked = new IntPtr(0);
                 gaimage = new GAImageClass();
                 // SetImageData receives the handle rather than a pointer. After this call the
                 // GAImage owns the block.
-                gaimage.SetImageData((int)temp1, size, (int)format, 0);
-                // Clearing temp1 stops the finally block from freeing memory the GAImage now owns.
+                gaimage.SetImageData((int)hMem, size, (int)format, 0);
+                // Clearing hMem stops the finally block from freeing memory the GAImage now owns.
                 // If an earlier step throws, the block is freed there instead.
-                temp1 = new IntPtr(0);
+                hMem = new IntPtr(0);
             }
             finally
             {
-                if (temp2 != IntPtr.Zero) { DLLKernel32.GlobalUnlock(temp1); }
-                if (temp1 != IntPtr.Zero) { DLLKernel32.GlobalFree(temp1); }
+                if (pLocked != IntPtr.Zero) { DLLKernel32.GlobalUnlock(hMem); }
+                if (hMem != IntPtr.Zero) { DLLKernel32.GlobalFree(hMem); }
             }
             return gaimage;
         }
