@@ -22,10 +22,10 @@ namespace Norrorel.LiveScan {
 					// An invalid handle is reported as ObjectDisposedException with the inner
 					// exception kept, so callers see a closed device rather than a library error.
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
+				} catch (NotInitializedException e) {
 					// Uninitialised state is treated the same as an invalid handle, so callers
 					// handle one disposed-object case for both.
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					// These rethrow clauses list what may escape unchanged; any exception type not
 					// caught here also propagates untouched.
@@ -39,8 +39,8 @@ namespace Norrorel.LiveScan {
 					LiveScanExternals.DeviceSetAutoTriggerEnabled(this.deviceHandle, value);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -58,8 +58,8 @@ namespace Norrorel.LiveScan {
 					return LiveScanExternals.DeviceGetAutoTriggerStillTime(this.deviceHandle);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -71,8 +71,8 @@ namespace Norrorel.LiveScan {
 					LiveScanExternals.DeviceSetAutoTriggerStillTime(this.deviceHandle, value);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (ArgumentException) {
@@ -88,8 +88,8 @@ namespace Norrorel.LiveScan {
 					return LiveScanExternals.DeviceGetBandwidthControlMode(this.deviceHandle);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -106,8 +106,8 @@ namespace Norrorel.LiveScan {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (InvalidOperationException) {
 					throw;
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (ArgumentException) {
@@ -123,8 +123,8 @@ namespace Norrorel.LiveScan {
 					return LiveScanExternals.DeviceGetBlankFrameRecalibration(this.deviceHandle);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -136,8 +136,8 @@ namespace Norrorel.LiveScan {
 					LiveScanExternals.DeviceSetBlankFrameRecalibration(this.deviceHandle, value);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -151,8 +151,8 @@ namespace Norrorel.LiveScan {
 					return LiveScanExternals.DeviceGetButtonsEnabled(this.deviceHandle);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -164,8 +164,8 @@ namespace Norrorel.LiveScan {
 					LiveScanExternals.DeviceSetButtonsEnabled(this.deviceHandle, value);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -179,8 +179,8 @@ namespace Norrorel.LiveScan {
 					return LiveScanExternals.DeviceGetCalculateDataPresent(this.deviceHandle);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -192,8 +192,8 @@ namespace Norrorel.LiveScan {
 					LiveScanExternals.DeviceSetCalculateDataPresent(this.deviceHandle, value);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -219,8 +219,8 @@ namespace Norrorel.LiveScan {
 					return LiveScanExternals.DeviceGetHidTriggerEnabled(this.deviceHandle);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -232,8 +232,8 @@ namespace Norrorel.LiveScan {
 					LiveScanExternals.DeviceSetHidTriggerEnabled(this.deviceHandle, value);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -247,8 +247,8 @@ namespace Norrorel.LiveScan {
 					return LiveScanExternals.DeviceGetKeepLightOn(this.deviceHandle);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -260,8 +260,8 @@ namespace Norrorel.LiveScan {
 					LiveScanExternals.DeviceSetKeepLightOn(this.deviceHandle, value);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -279,8 +279,8 @@ namespace Norrorel.LiveScan {
 					return LiveScanExternals.DeviceGetPlatenClearThreshold(this.deviceHandle);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -292,8 +292,8 @@ namespace Norrorel.LiveScan {
 					LiveScanExternals.DeviceSetPlatenClearThreshold(this.deviceHandle, value);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (ArgumentException) {
@@ -310,8 +310,8 @@ namespace Norrorel.LiveScan {
 					return LiveScanExternals.DeviceGetRollOneWay(this.deviceHandle);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -323,8 +323,8 @@ namespace Norrorel.LiveScan {
 					LiveScanExternals.DeviceSetRollOneWay(this.deviceHandle, value);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -342,8 +342,8 @@ namespace Norrorel.LiveScan {
 					return LiveScanExternals.DeviceGetSlapSpeed(this.deviceHandle);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -355,8 +355,8 @@ namespace Norrorel.LiveScan {
 					LiveScanExternals.DeviceSetSlapSpeed(this.deviceHandle, value);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (ArgumentException) {
@@ -372,8 +372,8 @@ namespace Norrorel.LiveScan {
 					return LiveScanExternals.DeviceGetSplicerEnabled(this.deviceHandle);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
@@ -385,8 +385,8 @@ namespace Norrorel.LiveScan {
 					LiveScanExternals.DeviceSetSplicerEnabled(this.deviceHandle, value);
 				} catch (InvalidDeviceException e) {
 					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
-				} catch (NotInitializedException w) {
-					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, w);
+				} catch (NotInitializedException e) {
+					throw new ObjectDisposedException(Norrorel.LiveScan.Properties.Resources.StrDeviceDisposed, e);
 				} catch (OutOfMemoryException) {
 					throw;
 				} catch (LibraryErrorException) {
