@@ -15,13 +15,13 @@ namespace EPIUtils
 			{
 				if (callback is IEPICaptureCallback2)
 				{
-					EPIEvent EPIEvent = new EPIEventClass();
-					EPIEvent.Event = eventType;
+					EPIEvent epiEvent = new EPIEventClass();
+					epiEvent.Event = eventType;
 					// Source stays unset when no source object is given.
 					if (oSource != null)
-						EPIEvent.Source = oSource.GetType().GUID;
-					EPIEvent.Info = oInfo;
-					((IEPICaptureCallback2)callback).CaptureEvent(EPIEvent);
+						epiEvent.Source = oSource.GetType().GUID;
+					epiEvent.Info = oInfo;
+					((IEPICaptureCallback2)callback).CaptureEvent(epiEvent);
 				}
 			}
 			catch { }													   // Errors here should be invisible to the plug-in

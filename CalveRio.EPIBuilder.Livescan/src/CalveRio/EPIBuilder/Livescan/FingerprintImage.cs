@@ -24,9 +24,9 @@ namespace CalveRio.EPIBuilder.Livescan
             // Adds one sub-image entry per finger of this type, in the order ImageTypes lists
             // them. AcceptImageNoPrompt later reads these entries back by position, so both rely
             // on the same order. Palms other than full palms have no fingers, so no entries.
-            foreach (EPIFinger fingName in typeInfo.Fingers ?? new EPIFinger[0])
+            foreach (EPIFinger finger in typeInfo.Fingers ?? new EPIFinger[0])
             {
-                info.AddSubImageInfo(fingName);
+                info.AddSubImageInfo(finger);
             }
         }
     }

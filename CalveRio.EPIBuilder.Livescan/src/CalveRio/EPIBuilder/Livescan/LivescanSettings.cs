@@ -605,11 +605,11 @@ namespace CalveRio.EPIBuilder.Livescan
 
 	public static class CaptureTypes
 	{
-		public static CaptureTypeInfo Info(CaptureType fit)
+		public static CaptureTypeInfo Info(CaptureType ct)
 		{
 			// The array is indexed by CaptureType value, so its order must follow that enum, with
 			// index 0 as the invalid entry.
-			return rginfo[(int)fit];
+			return rginfo[(int)ct];
 		}
 
 		private static CaptureTypeInfo[] rginfo = 

@@ -201,7 +201,7 @@ namespace CalveRio.EPIBuilder.EPICapi3digIDIWS
 
         #endregion
 
-        #region DEVICE INITIALZIATION
+        #region DEVICE INITIALIZATION
 
         // Initializes the specified live scan device
         internal void InitDevice(string stDeviceName, LivescanSettings settings)
@@ -489,7 +489,7 @@ namespace CalveRio.EPIBuilder.EPICapi3digIDIWS
             }
         }
 
-        #region Dealing with We3 events
+        #region Dealing with LiveScan events
         
         private delegate void SDKEventProc<ARGS>(ARGS args);
 

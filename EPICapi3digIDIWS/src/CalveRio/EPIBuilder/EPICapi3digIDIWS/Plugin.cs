@@ -735,9 +735,9 @@ namespace CalveRio.EPIBuilder.EPICapi3digIDIWS
 
 		private static string GetRegistryKey(Type t)
 		{
-			const string HKCUKey = @"SOFTWARE\CalveRio Systems\EPIBUILDER\6\CaptureDevices";
+			const string CaptureDevicesKey = @"SOFTWARE\CalveRio Systems\EPIBUILDER\6\CaptureDevices";
 			// The GUID is written in braces under the CaptureDevices key.
-			return string.Format(@"{0}\{{{1}}}", HKCUKey, t.GUID.ToString());
+			return string.Format(@"{0}\{{{1}}}", CaptureDevicesKey, t.GUID.ToString());
 		}
 
 		[ComRegisterFunction]

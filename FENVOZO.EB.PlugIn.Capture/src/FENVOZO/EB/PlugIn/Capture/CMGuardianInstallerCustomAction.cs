@@ -173,14 +173,14 @@ namespace FENVOZO.EB.PlugIn.Capture
             if (!(bool)savedState[c_stPathExisted])
             {
                 // Retrieve the system path to add it!!
-                string sstCurPath = GetPath();
+                string stCurPath = GetPath();
 
                 string stNewSystemPath = string.Empty;
 
-                if (sstCurPath.Length != 0)
+                if (stCurPath.Length != 0)
                 {
                     //   format:  c_stProgramFilesDirParam + c_st3rdPath + ";" + curPath;
-                    stNewSystemPath = string.Format("{0};{1}", BuildLScanPath(savedState), sstCurPath);
+                    stNewSystemPath = string.Format("{0};{1}", BuildLScanPath(savedState), stCurPath);
                 }
                 else
                 {
