@@ -33,9 +33,7 @@ namespace EPIUtils
                 // Goes through an in-memory BMP because LoadGAImageFromMemory takes encoded bytes
                 // plus a format tag, not a Bitmap.
                 image.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
-                int len = (int)ms.Length;
-                byte[] buf = ms.ToArray();
-                gaimage = ImageUtils.LoadGAImageFromMemory(buf, EPIBUILDER.ImageFormat.BMP);
+                gaimage = ImageUtils.LoadGAImageFromMemory(ms.ToArray(), EPIBUILDER.ImageFormat.BMP);
             }
             finally
             {
@@ -152,9 +150,7 @@ namespace EPIUtils
             if ((width & 0x03) != 0)
                 throw new ArgumentException();
 
-            Bitmap image = null;
-
-            image = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+            Bitmap image = new Bitmap(width, height, PixelFormat.Format24bppRgb);
             Rectangle rect = new Rectangle(0, 0, image.Width, image.Height);
             BitmapData map = image.LockBits(rect, ImageLockMode.WriteOnly, image.PixelFormat);
             // The copy length comes from the input array, so rgbImage is expected to hold exactly

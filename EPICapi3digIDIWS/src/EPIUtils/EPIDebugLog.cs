@@ -72,11 +72,11 @@ namespace EPIUtils
                     string path = new string('\0', cchMaxPath);
                     // The result code is not checked; on failure the trimmed path is empty and the
                     // log file name has no folder.
-                    uint result = SHGetFolderPathW(0,
-                                           CSIDL_COMMON_DOCUMENTS,
-                                           0,
-                                           0,
-                                           path);
+                    SHGetFolderPathW(0,
+                                     CSIDL_COMMON_DOCUMENTS,
+                                     0,
+                                     0,
+                                     path);
                     path = path.Trim('\0');
                     path = System.IO.Path.Combine(path, "EPITraceLog.txt");
                     gaerror.SetLogOptions(EPIBUILDER.GALogFlag.GALOGFLAG_FILE, path);

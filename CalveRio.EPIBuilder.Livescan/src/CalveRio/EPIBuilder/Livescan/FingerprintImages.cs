@@ -478,8 +478,7 @@ namespace CalveRio.EPIBuilder.Livescan
                 // captured image's own dimensions.
                 int width = 400, height = 400;
                 fpimage.Image.GetSize(out width, out height);
-                object qimage_temp = m_epiFingerprint.GetQualityImage((int)fpimage.ImageType, width, height);
-                IGAImage qimage = (IGAImage)qimage_temp;
+                IGAImage qimage = (IGAImage)m_epiFingerprint.GetQualityImage((int)fpimage.ImageType, width, height);
                 image = ImageUtils.ConvertGAImageToImage(qimage);
                 Log.Write("FingerprintImages: CheckImageQuality: CreateQualityImage: OK");
             }

@@ -169,8 +169,7 @@ namespace CalveRio.EPIBuilder.EPICapi3digIDIWS
 				Application.DoEvents();
 				if (Settings.HasTimeout && !Device.CanTimeout)
 				{
-					DateTime Now = DateTime.Now;
-					if (Now - Device.CaptureStartTime >= Settings.Timeout)
+					if (DateTime.Now - Device.CaptureStartTime >= Settings.Timeout)
 					{
 						// Stops the device before throwing so no capture is left running.
 						Device.StopCapture();
@@ -665,8 +664,7 @@ namespace CalveRio.EPIBuilder.EPICapi3digIDIWS
 			switch (aboutWhat)
 			{
 			case EPICapAbout.epiCapAboutDriverName:
-				result = Assembly.GetExecutingAssembly().Location;
-				result = Path.GetFileName(result);
+				result = Path.GetFileName(Assembly.GetExecutingAssembly().Location);
 				break;
 			case EPICapAbout.epiCapAboutDriverVersion:
 				result = Assembly.GetExecutingAssembly().GetName().Version.ToString();
