@@ -6,7 +6,7 @@ using Microsoft.Win32;
 using Xunit;
 using FENVOZO.EB.PlugIn.Capture;
 
-// J1-J3: the installer custom action, run as an installer runs it, against the RegSVR32.EXE stand-in.
+// The installer custom action, run as an installer runs it, against the RegSVR32.EXE stand-in.
 public class CaptureInstallerTests : IDisposable
 {
     const string KeyPath = @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment";

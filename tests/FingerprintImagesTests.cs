@@ -8,7 +8,7 @@ using EPIBUILDER;
 using Microsoft.Win32;
 using Xunit;
 
-// J11-J13: image sets, quality checks and the skip dialog.
+// Image sets, quality checks and the skip dialog.
 public class FingerprintImagesTests : IDisposable
 {
     const string Key = LivescanSettingsTests.Key;

@@ -3,7 +3,7 @@ using EPIBUILDER;
 using EPIUtils;
 using Xunit;
 
-// J14: image conversions and size arithmetic (EPIUtils/ImageUtils.cs, linked as the plug-in links it).
+// Image conversions and size arithmetic (EPIUtils/ImageUtils.cs, linked as the plug-in links it).
 public class ImageUtilsTests
 {
     internal static GAImage ToGAImage(Bitmap bitmap)

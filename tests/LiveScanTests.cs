@@ -8,7 +8,7 @@ using System.Threading;
 using Norrorel.LiveScan;
 using Xunit;
 
-// J4-J8: the live-scan library against the native stand-in (stubs/lscan.c).
+// The live-scan library against the native stand-in (stubs/lscan.c).
 public class LiveScanTests : IDisposable
 {
     // The devices of every test: the plug-in's tests share the library with these.

@@ -7,7 +7,7 @@ using EPIBUILDER;
 using Microsoft.Win32;
 using Xunit;
 
-// J9, J10: settings through the host's config store, and the settings dialog.
+// Settings through the host's config store, and the settings dialog.
 public class LivescanSettingsTests : IDisposable
 {
     internal const string Key = "EPICAPUI_I3LiveScan;Test device";

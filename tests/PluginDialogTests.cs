@@ -9,7 +9,7 @@ using CalveRio.EPIBuilder.Livescan;
 using EPIBUILDER;
 using Xunit;
 
-// J20: dialog capture (CaptureUI and its CaptureForm), from the state InitDevice leaves with hWnd 0.
+// Dialog capture (CaptureUI and its CaptureForm), from the state InitDevice leaves with hWnd 0.
 public class PluginDialogTests : PluginTestBase
 {
     // Runs CaptureUI for the list; step is called on the form every 100 ms, with the number of

@@ -75,7 +75,6 @@ public abstract class PluginTestBase : IDisposable
     }
 }
 
-// J15-J19, J21, J22.
 public class PluginTests : PluginTestBase
 {
     [Fact]
